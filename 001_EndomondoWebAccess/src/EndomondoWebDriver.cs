@@ -1,6 +1,7 @@
 using OpenQA.Selenium;
 using OpenQA.Selenium.Firefox;
 using OpenQA.Selenium.IE;
+using OpenQA.Selenium.PhantomJS;
 using OpenQA.Selenium.Support.UI;
 using System;
 using System.Linq;
@@ -13,11 +14,18 @@ namespace EndomondoWebAccess
         public enum WebDriverType
         {
             IE,
-            Firefox
+            Firefox,
+            PhantomJS
         }
 
         private IWebDriver driver;
         private bool webSiteOpened;
+
+        // The site's base address, a setting so that another host (such as a stand-in) can serve it.
+        private static string WebSiteUrl
+        {
+            get { return Environment.GetEnvironmentVariable("ENDOMONDO_URL") ?? "https://www.endomondo.com"; }
+        }
 
         private EndomondoWebDriver(IWebDriver driver)
         {
@@ -35,6 +43,9 @@ namespace EndomondoWebAccess
                 case WebDriverType.Firefox:
                     driver = new FirefoxDriver();
                     break;
+                case WebDriverType.PhantomJS:
+                    driver = new PhantomJSDriver();
+                    break;
                 default:
                     throw new NotSupportedException();
             }
@@ -42,7 +53,7 @@ namespace EndomondoWebAccess
             // Every FindElement waits up to 30 seconds for the element to appear. That lets the
             // page-load steps below run without explicit waits. It also means the Is... probes
             // take that long before returning false.
-            driver.Manage().Timeouts().ImplicitlyWait(TimeSpan.FromSeconds(30));
+            driver.Manage().Timeouts().ImplicitWait = TimeSpan.FromSeconds(30);
 
             return new EndomondoWebDriver(driver);
         }
@@ -54,7 +65,7 @@ namespace EndomondoWebAccess
 
         public void OpenWebSite()
         {
-            driver.Navigate().GoToUrl("https://www.endomondo.com/login");
+            driver.Navigate().GoToUrl(WebSiteUrl + "/login");
             // Only records that navigation was requested. It does not confirm the page actually
             // loaded.
             webSiteOpened = true;
@@ -122,7 +133,7 @@ namespace EndomondoWebAccess
         {
             // The create page shows a chooser first, and the manual workout tile must be clicked
             // before the form appears.
-            driver.Navigate().GoToUrl("https://www.endomondo.com/workouts/create");
+            driver.Navigate().GoToUrl(WebSiteUrl + "/workouts/create");
             
             IWebElement imageAddManual = driver.FindElement(By.CssSelector("div.manualWorkout"));
             imageAddManual.Click();
