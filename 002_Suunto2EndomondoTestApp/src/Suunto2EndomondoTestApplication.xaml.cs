@@ -3,6 +3,7 @@ using Microsoft.Win32;
 using SuuntoAmbitConnector;
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -25,8 +26,8 @@ namespace Suunto2EndomondoTestApp
 
         private void selectSuuntoFile_Click(object sender, RoutedEventArgs e)
         {
-            // Both are cleared before the dialog opens, so a cancelled or failed selection falls
-            // back to the manual-input path on the next create.
+            // Both are cleared before the dialog opens, and the file again when parsing fails, so a
+            // cancelled or failed selection falls back to the manual-input path on the next create.
             suuntoWorkout = null;
             suuntoFile = null;
 
@@ -50,9 +51,9 @@ namespace Suunto2EndomondoTestApp
 
                     dateTextBox.Text = suuntoWorkout.StartDate.ToString("yyyy-MM-dd");
                     activityTextBox.Text = suuntoWorkout.Activity.ToString();
-                    // Kilometres and metres are joined with a dot in the same form that line 174
-                    // reads back.
-                    distanceTextBox.Text = string.Format("{0}.{1}", suuntoWorkout.GetDistanceKilometerPart(), suuntoWorkout.GetDistanceMeterPart());
+                    // Kilometres and three-digit metres are joined with a dot, the form that the
+                    // create button reads back: 12050 m shows "12.050".
+                    distanceTextBox.Text = string.Format("{0}.{1:000}", suuntoWorkout.GetDistanceKilometerPart(), suuntoWorkout.GetDistanceMeterPart());
                     durationTextBoxHours.Text = suuntoWorkout.GetDurationHourPart().ToString();
                     durationTextBoxMinutes.Text = suuntoWorkout.GetDurationMinutePart().ToString();
                     durationTextBoxSeconds.Text = suuntoWorkout.GetDurationSecondPart().ToString();
@@ -62,6 +63,7 @@ namespace Suunto2EndomondoTestApp
                 }
                 catch (Exception ex)
                 {
+                    suuntoFile = null;
                     selectedSuuntoFileLog.Text = ex.Message;
                 }
             }
@@ -106,10 +108,9 @@ namespace Suunto2EndomondoTestApp
                     int hours = !string.IsNullOrEmpty(durationTextBoxHours.Text) ? short.Parse(durationTextBoxHours.Text) : 0;
                     int minutes = !string.IsNullOrEmpty(durationTextBoxMinutes.Text) ? short.Parse(durationTextBoxMinutes.Text) : 0;
                     int seconds = !string.IsNullOrEmpty(durationTextBoxSeconds.Text) ? short.Parse(durationTextBoxSeconds.Text) : 0;
-                    // Strips both separators and right-pads to four digits, so "5.2" becomes "52"
-                    // then "5200", and "12" becomes "1200". The text is not treated as a decimal,
-                    // so typing "12.5" gives 1250 rather than 12500.
-                    long distanceInMeters = string.IsNullOrEmpty(distanceTextBox.Text) ? 0 : long.Parse(distanceTextBox.Text.Replace(".", "").Replace(",", "").PadRight(4, '0'));
+                    // Kilometres with "." or "," as the separator, whatever the culture: "12.5"
+                    // gives 12500 m.
+                    long distanceInMeters = string.IsNullOrEmpty(distanceTextBox.Text) ? 0 : (long)(decimal.Parse(distanceTextBox.Text.Replace(",", "."), CultureInfo.InvariantCulture) * 1000);
                                     
                     suuntoWorkout = new Workout(dateTime, activity, hours, minutes, seconds, commentTextBox.Text);
                     suuntoWorkout.DistanceInMeters = distanceInMeters;
