@@ -51,21 +51,23 @@ app.MapGet("/workouts/create", (HttpContext context) => Account(context) == null
 app.MapGet("/workouts/create/manual", (HttpContext context) => Account(context) == null ? Results.Redirect("/login") : Page(manualForm));
 app.MapPost("/workouts", (HttpContext context) =>
 {
-    if (Account(context) == null)
+    string account = Account(context);
+    if (account == null)
     {
         return Results.Redirect("/login");
     }
     var form = context.Request.Form;
     int id = System.Threading.Interlocked.Increment(ref lastWorkoutId);
-    workouts[id] = (Account(context), form);
+    workouts[id] = (account, form);
     Console.WriteLine("Stored workout {0} for {1}: sport={2}; date={3}; start={4}:{5}; distance={6}; duration={7}:{8}:{9}; notes={10}",
-        id, Account(context), form["sport"], form["startTime:dateField"], form["startTime:hoursField"], form["startTime:minutesField"],
+        id, account, form["sport"], form["startTime:dateField"], form["startTime:hoursField"], form["startTime:minutesField"],
         form["distance"], form["duration:hoursField"], form["duration:minutesField"], form["duration:secondsField"], form["notes"]);
     return Results.Redirect("/workouts/" + id);
 });
 app.MapGet("/workouts/{id:int}", (HttpContext context, int id) =>
 {
-    if (Account(context) == null || !workouts.TryGetValue(id, out var workout) || workout.Account != Account(context))
+    string account = Account(context);
+    if (account == null || !workouts.TryGetValue(id, out var workout) || workout.Account != account)
     {
         return Results.NotFound();
     }
