@@ -14,7 +14,7 @@ namespace Suunto2Endomondo.Tests
 {
     /// <summary>
     /// Starts the Endomondo site stand-in on a free local port and points ENDOMONDO_URL at it. At
-    /// the end it stops the stand-in and the chromedriver processes that Close() leaves running.
+    /// the end it stops the stand-in and the chromedriver processes that a failed test leaves running.
     /// </summary>
     public sealed class EndomondoSiteFixture : IDisposable
     {

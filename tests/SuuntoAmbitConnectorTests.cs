@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using SuuntoAmbitConnector;
 using Xunit;
@@ -25,6 +26,17 @@ namespace Suunto2Endomondo.Tests
             Assert.Equal(3726, workout.DurationInSeconds);
             Assert.Equal(12345, workout.DistanceInMeters);
             Assert.Equal("Created by Suunto2Endomondo", workout.Comment);
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(3726, reader.CreateWorkoutObject().DurationInSeconds);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -60,7 +60,7 @@ namespace EndomondoWebAccess
 
         public void Close()
         {
-            driver.Close();
+            driver.Quit();
         }
 
         public void OpenWebSite()

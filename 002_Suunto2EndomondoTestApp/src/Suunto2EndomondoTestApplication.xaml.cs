@@ -122,23 +122,28 @@ namespace Suunto2EndomondoTestApp
                 }
             }
 
+            EndomondoWebDriver endomondoWebDriver = null;
             try
             {
-                EndomondoWebDriver endomondoWebDriver = EndomondoWebDriver.Create(EndomondoWebDriver.WebDriverType.PhantomJS);
+                endomondoWebDriver = EndomondoWebDriver.Create(EndomondoWebDriver.WebDriverType.PhantomJS);
 
                 endomondoWebDriver.Login(usernameTextBox.Text, passwordTextBox.Password);
                 endomondoWebDriver.NavigateToManualWorkoutSite();
                 endomondoWebDriver.CreateManualWorkout(suuntoWorkout);
-                               
-                // Close is only reached on success; if any earlier step throws, the driver stays
-                // open.
-                endomondoWebDriver.Close();
 
                 createdWorkoutLog.Text = "The workout has been successfully created";
             }
             catch (Exception ex)
             {
                 createdWorkoutLog.Text = ex.Message;
+            }
+            finally
+            {
+                // The driver is closed whether or not a step threw.
+                if (endomondoWebDriver != null)
+                {
+                    endomondoWebDriver.Close();
+                }
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -120,9 +121,8 @@ namespace SuuntoAmbitConnector
         public double ReadSingleValueAsDouble(string nodeName)
         {
             string value = this.ReadSingleValue(nodeName);
-            // Culture-dependent: on a locale using a comma as the decimal separator, "3600.5"
-            // fails or is misread.
-            return double.Parse(value);
+            // The export writes a dot as the decimal separator, whatever the machine's culture.
+            return double.Parse(value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -181,14 +181,14 @@ namespace SuuntoAmbitConnector
         /// </summary>
         public long ReadDistance()
         {
-            // Any failure, whether a missing node, unparsable text or a decimal value such as
-            // "5000.7", yields 0.
+            // A missing node yields 0; a decimal value such as "5000.7" is rounded to whole metres,
+            // and unparsable text throws.
             long distance = 0;
             try
             {
-                distance = this.ReadSingleValueAsLong("Distance");
+                distance = Convert.ToInt64(this.ReadSingleValueAsDouble("Distance"));
             }
-            catch (Exception)
+            catch (NullReferenceException)
             {
             }
 
