@@ -190,7 +190,7 @@ namespace EndomondoWebAccess
             }
         }
 
-        public void CreateManualWorkout(Workout expectedWorkout)
+        public void CreateManualWorkout(Workout workout)
         {
             // This check guards the form filling that follows, so a caller gets a clear error
             // instead of an element lookup failure partway through.
@@ -203,23 +203,23 @@ namespace EndomondoWebAccess
             SelectElement selectElementActivityDropdown = new SelectElement(dropdownActivity);
             // The sport is selected by the option's value attribute, which is the mapped activity
             // type as text, not the visible label.
-            selectElementActivityDropdown.SelectByValue(EndomondoActivityMapping.GetEndomondoActivityType(expectedWorkout.Activity).ToString());
+            selectElementActivityDropdown.SelectByValue(EndomondoActivityMapping.GetEndomondoActivityType(workout.Activity).ToString());
             
-            SetValueOnElementByName("startTime:dateField", expectedWorkout.StartDate.Date.ToString("yyyy-MM-dd"));
+            SetValueOnElementByName("startTime:dateField", workout.StartDate.Date.ToString("yyyy-MM-dd"));
             // Hour and minute go in without leading zeros, so 9:05 is entered as "9" and "5".
-            SetValueOnElementByName("startTime:hoursField", expectedWorkout.StartDate.Hour.ToString());
-            SetValueOnElementByName("startTime:minutesField", expectedWorkout.StartDate.Minute.ToString());
+            SetValueOnElementByName("startTime:hoursField", workout.StartDate.Hour.ToString());
+            SetValueOnElementByName("startTime:minutesField", workout.StartDate.Minute.ToString());
    
             // Meters become kilometres with three decimal places: 12345 m gives "12.345" and 50 m
             // gives "0.050". The "." separator is fixed, so the field must accept a dot whatever
             // the machine's culture is.
-            SetValueOnElementByName("distance", (expectedWorkout.DistanceInMeters/1000).ToString() + "." + (expectedWorkout.DistanceInMeters%1000).ToString("000"));
+            SetValueOnElementByName("distance", (workout.DistanceInMeters/1000).ToString() + "." + (workout.DistanceInMeters%1000).ToString("000"));
    
-            SetValueOnElementByName("duration:hoursField", expectedWorkout.GetDurationHourPart().ToString());
-            SetValueOnElementByName("duration:minutesField", expectedWorkout.GetDurationMinutePart().ToString());
-            SetValueOnElementByName("duration:secondsField", expectedWorkout.GetDurationSecondPart().ToString());
+            SetValueOnElementByName("duration:hoursField", workout.GetDurationHourPart().ToString());
+            SetValueOnElementByName("duration:minutesField", workout.GetDurationMinutePart().ToString());
+            SetValueOnElementByName("duration:secondsField", workout.GetDurationSecondPart().ToString());
    
-            SetValueOnElementByName("notes", expectedWorkout.Comment);
+            SetValueOnElementByName("notes", workout.Comment);
    
             IWebElement btnOk = driver.FindElement(By.XPath("//a[contains(@onclick,'okButton')]"));
             btnOk.Click();
@@ -234,10 +234,10 @@ namespace EndomondoWebAccess
             element.SendKeys(value);
         }
 
-        public void CreateManualWorkout(string ENDOMONDOUSERNAME, string ENDOMONDOPASSWORD, Workout workout)
+        public void CreateManualWorkout(string username, string password, Workout workout)
         {
             // Login opens the login page itself, so this overload can be called on a fresh driver.
-            Login(ENDOMONDOUSERNAME, ENDOMONDOPASSWORD);
+            Login(username, password);
             NavigateToManualWorkoutSite();
 
             CreateManualWorkout(workout);
